@@ -3,6 +3,7 @@
  * stage, so only neutral or positive food thoughts remain.
  */
 using System.Collections.Generic;
+using System.Linq;
 using HarmonyLib;
 using RimWorld;
 using Verse;

@@ -1,0 +1,137 @@
+/*
+ * Shared Champi rules: the box values read from the settings, the local day, how much Unchi a meal
+ * leaves, which pawns are (wild) Champi and of what stage, and the fixed melee damage a Champi
+ * deals to prey it can hunt and to any other pawn.
+ */
+using RimWorld;
+using UnityEngine;
+using Verse;
+
+namespace Champimod;
+
+public static class ChampiUtility
+{
+    /// <summary>
+    /// One Unchi is dropped for each whole amount of this much nutrition eaten.
+    /// </summary>
+    private const float NutritionPerUnchi = 0.25f;
+    /// <summary>
+    /// Biological ages that make a Champi adult or middle; younger ones are juvenile.
+    /// </summary>
+    private const long AdultAgeTicks = 3600000L;
+    private const long MiddleAgeTicks = 1800000L;
+    /// <summary>
+    /// Melee damage of a Champi hitting prey it can hunt, and hitting any other pawn.
+    /// </summary>
+    private const float HuntingMeleeDamage = 10f;
+    private const float ChampiMeleeDamage = 1f;
+
+    public static int BoxNutritionCapacity => ChampiMod.Settings.BoxNutritionCapacity;
+
+    public static int EmptyBoxDailyDamage => ChampiMod.Settings.EmptyBoxDailyDamage;
+
+    /// <summary>
+    /// Whole local days passed on the map.
+    /// </summary>
+    public static int LocalDay(Map map)
+    {
+        return GenLocalDate.Year(map) * GenDate.DaysPerYear + GenLocalDate.DayOfYear(map);
+    }
+
+    /// <summary>
+    /// For example, 0.7 nutrition gives 2 Unchi and 0.2 gives none.
+    /// </summary>
+    public static int UnchiCountFromNutrition(float nutrition)
+    {
+        return Mathf.FloorToInt(nutrition / NutritionPerUnchi);
+    }
+
+    public static bool IsChampi(Pawn pawn)
+    {
+        return pawn != null && (pawn.def == ChampiThingDefOf.Champi || pawn.def == ChampiThingDefOf.Champi_Thumb || pawn.def == ChampiThingDefOf.Champi_Ujicha);
+    }
+
+    /// <summary>
+    /// A wild Champi belongs to no faction.
+    /// </summary>
+    public static bool IsWildChampi(Pawn pawn)
+    {
+        return IsChampi(pawn) && pawn.Faction == null;
+    }
+
+    public static bool IsAdultChampi(Pawn pawn)
+    {
+        return pawn?.def == ChampiThingDefOf.Champi && pawn.ageTracker.AgeBiologicalTicks >= AdultAgeTicks;
+    }
+
+    public static bool IsMiddleChampi(Pawn pawn)
+    {
+        return pawn?.def == ChampiThingDefOf.Champi && pawn.ageTracker.AgeBiologicalTicks >= MiddleAgeTicks && !IsAdultChampi(pawn);
+    }
+
+    public static bool IsJuvenileChampi(Pawn pawn)
+    {
+        return pawn?.def == ChampiThingDefOf.Champi && pawn.ageTracker.AgeBiologicalTicks < MiddleAgeTicks;
+    }
+
+    public static bool IsChampiCorpse(Thing thing)
+    {
+        return thing is Corpse corpse && IsChampi(corpse.InnerPawn);
+    }
+
+    public static CompChampiBoxLink BoxLink(Pawn pawn)
+    {
+        return pawn?.GetComp<CompChampiBoxLink>();
+    }
+
+    /// <summary>
+    /// A pawn can hunt a Champi of a lower stage than its own; a pawn that is not a Champi has no
+    /// stage and hunts nothing.
+    /// </summary>
+    public static bool CanHuntTarget(Pawn pawn, Pawn target)
+    {
+        return IsChampi(target) && Stage(target) < Stage(pawn);
+    }
+
+    public static float? FixedHuntingMeleeDamage(Pawn attacker, Pawn target)
+    {
+        return CanHuntTarget(attacker, target) ? HuntingMeleeDamage : null;
+    }
+
+    /// <summary>
+    /// Answers only for a Champi hitting a pawn it cannot hunt, so it never overlaps
+    /// FixedHuntingMeleeDamage.
+    /// </summary>
+    public static float? FixedMeleeDamage(Pawn instigator, Pawn victim)
+    {
+        return IsChampi(instigator) && victim != null && !CanHuntTarget(instigator, victim) ? ChampiMeleeDamage : null;
+    }
+
+    /// <summary>
+    /// Ujicha 0, thumb 1, juvenile 2, middle 3, adult 4; -1 for a pawn that is not a Champi.
+    /// </summary>
+    private static int Stage(Pawn pawn)
+    {
+        if (pawn?.def == ChampiThingDefOf.Champi_Ujicha)
+        {
+            return 0;
+        }
+
+        if (pawn?.def == ChampiThingDefOf.Champi_Thumb)
+        {
+            return 1;
+        }
+
+        if (IsJuvenileChampi(pawn))
+        {
+            return 2;
+        }
+
+        if (IsMiddleChampi(pawn))
+        {
+            return 3;
+        }
+
+        return IsAdultChampi(pawn) ? 4 : -1;
+    }
+}
