@@ -1,9 +1,7 @@
 /*
- * Does the game's part for the mod through the game stand-in: loads its Defs and assembly, binds
- * the DefOfs, constructs ChampiMod, runs the startup classes and shows the settings window. Then
- * it founds a map with one wild adult Champi, a colonist and an empty cardboard box, ticks the days
- * given on the command line (8 by default) and prints each morning; on the second morning the
- * adult hunts an ujicha, as the game's AI would have it do.
+ * Does the game's part through the game stand-in: loads the mod and shows its settings window,
+ * founds a map with a wild adult Champi, a colonist and an empty box, ticks the days given (8 by
+ * default) and prints each morning; on the second the adult hunts an ujicha, as the game's AI would.
  */
 using System;
 using System.IO;
@@ -25,7 +23,7 @@ public static class Program
         }
 
         Mod mod = LoadedModManager.LoadMod(root).Single();
-        Console.WriteLine($"Loaded {mod.SettingsCategory()}; its settings window shows:");
+        Console.WriteLine(mod.SettingsCategory());
         mod.DoSettingsWindowContents(new Rect(0f, 0f, 600f, 400f));
         Game.InitNewGame(60);
         Map map = Find.CurrentMap;
@@ -37,23 +35,26 @@ public static class Program
         GenPlace.TryPlaceThing(colonist, new IntVec3(30, 0, 30), map, ThingPlaceMode.Near);
         GenPlace.TryPlaceThing(adult, new IntVec3(15, 0, 15), map, ThingPlaceMode.Near);
         GenPlace.TryPlaceThing(emptyBox, new IntVec3(45, 0, 45), map, ThingPlaceMode.Near);
-        Console.WriteLine($"Unchi allowed by the food policy: {Find.FoodRestrictionDatabase.AllFoodRestrictions[0].filter.Allows(unchi)},"
-            + $" by a recipe: {DefDatabase<RecipeDef>.AllDefsListForReading[0].defaultIngredientFilter.Allows(unchi)}; the box can be claimed:"
-            + $" {new Designator_Claim().CanDesignateThing(emptyBox).Accepted}, deconstructed: {new Designator_Deconstruct().CanDesignateThing(emptyBox).Accepted}");
+        Console.WriteLine($"Unchi in food policy {Find.FoodRestrictionDatabase.AllFoodRestrictions[0].filter.Allows(unchi)}, in recipe {DefDatabase<RecipeDef>.AllDefsListForReading[0].defaultIngredientFilter.Allows(unchi)};"
+            + $" box claimable {new Designator_Claim().CanDesignateThing(emptyBox).Accepted}, deconstructible {new Designator_Deconstruct().CanDesignateThing(emptyBox).Accepted}");
+        double farthest = 0;
         for (int day = 0; day < (args.Length > 0 ? int.Parse(args[0]) : 8); day++)
         {
             TickUntil(day * GenDate.TicksPerDay + 5 * GenDate.TicksPerHour);
             int outside = map.things.Count(t => ChampiUtility.IsChampi(t as Pawn));
             TickUntil(day * GenDate.TicksPerDay + 7 * GenDate.TicksPerHour);
             Pawn[] champis = map.things.OfType<Pawn>().Where(ChampiUtility.IsChampi).ToArray();
-            Console.WriteLine($"Day {day} 07:00: {outside} Champi outside boxes at 05:00, {champis.Length} now, {champis.Count(p => p.ageTracker.AgeBiologicalTicks == 0L)} newborn,"
-                + $" {champis.Count(p => ChampiUtility.BoxLink(p).LinkedBox?.Position.InHorDistOf(p.Position, ChampiMod.Settings.BoundChildBoxRadius) == false)} strayed;"
-                + $" Unchi {map.listerThings.ThingsOfDef(unchi).Sum(u => u.stackCount)}, corpses {map.things.OfType<Corpse>().Count()}; boxes: "
-                + string.Join(", ", map.listerThings.ThingsOfDef(ChampiThingDefOf.Champi_CardboardBox).Select(b => $"{b.Position} {b.HitPoints} hp")));
+            Console.WriteLine($"Day {day} 7:00: {outside} Champi out at 5:00, {champis.Length} now, {champis.Count(p => p.ageTracker.AgeBiologicalTicks == 0L)} newborn;"
+                + $" young at most {farthest:0.#} from their box at 19:00; Unchi {map.listerThings.ThingsOfDef(unchi).Sum(u => u.stackCount)}, corpses {map.things.OfType<Corpse>().Count()};"
+                + $" boxes {string.Join(", ", map.listerThings.ThingsOfDef(ChampiThingDefOf.Champi_CardboardBox).Select(b => $"{b.Position} {b.HitPoints}hp"))}");
             if (day == 1)
             {
                 Hunt(map, champis.First(ChampiUtility.IsAdultChampi), champis.First(p => p.def == ChampiThingDefOf.Champi_Ujicha), colonist);
             }
+
+            TickUntil(day * GenDate.TicksPerDay + 19 * GenDate.TicksPerHour);
+            farthest = map.things.OfType<Pawn>().Where(p => ChampiUtility.IsChampi(p) && !ChampiUtility.IsAdultChampi(p))
+                .Max(p => Math.Sqrt(Math.Pow(p.Position.x - ChampiUtility.BoxLink(p).LinkedBox.Position.x, 2) + Math.Pow(p.Position.z - ChampiUtility.BoxLink(p).LinkedBox.Position.z, 2)));
         }
     }
 
@@ -68,21 +69,13 @@ public static class Program
     private static void Hunt(Map map, Pawn hunter, Pawn prey, Pawn colonist)
     {
         JobGiver_ReactToCloseMeleeThreat react = new JobGiver_ReactToCloseMeleeThreat();
-        prey.mindState.meleeThreat = hunter;
-        hunter.mindState.meleeThreat = colonist;
-        Console.Write($"  Fights back: the ujicha at the adult {react.TryGiveJob(prey) != null}, the adult at the colonist {react.TryGiveJob(hunter) != null}");
-        hunter.mindState.meleeThreat = prey;
-        Console.WriteLine($", the adult at the ujicha {react.TryGiveJob(hunter) != null}. The adult may leave the map: {new JobGiver_ExitMap().TryGiveJob(hunter) != null}");
+        (prey.mindState.meleeThreat, colonist.mindState.meleeThreat) = (hunter, hunter);
         Verb_MeleeAttackDamage verb = new Verb_MeleeAttackDamage { caster = hunter, tool = new Tool { power = 3f } };
-        int hits = 0;
-        while (!prey.Dead)
-        {
-            hits += verb.DamageInfosToApply(prey).Count(dinfo => new DamageWorker_AddInjury().Apply(dinfo, prey) > 0f);
-        }
-
+        float damage = verb.DamageInfosToApply(prey).Sum(dinfo => new DamageWorker_AddInjury().Apply(dinfo, prey));
+        Console.WriteLine($"  Adult bites ujicha for {damage}, hits colonist for {new DamageWorker_AddInjury().Apply(new DamageInfo(8f, hunter), colonist)};"
+            + $" fights back: ujicha {react.TryGiveJob(prey) != null}, colonist {react.TryGiveJob(colonist) != null}; adult exits map {new JobGiver_ExitMap().TryGiveJob(hunter) != null}");
+        prey.Kill();
         Corpse corpse = map.things.OfType<Corpse>().First();
-        Console.WriteLine($"  It kills the ujicha in {hits} hits and eats {corpse.Ingested(hunter, 1f):0.##} of it; hitting the colonist for 8 it deals"
-            + $" {new DamageWorker_AddInjury().Apply(new DamageInfo(8f, hunter), colonist)}; eating the corpse would give the colonist"
-            + $" {FoodUtility.ThoughtsFromIngesting(colonist, corpse, corpse.def).Count} bad thoughts");
+        Console.WriteLine($"  Adult eats {corpse.Ingested(hunter, 1f):0.##} of the ujicha's corpse; it would give a colonist {FoodUtility.ThoughtsFromIngesting(colonist, corpse, null).Count} thoughts");
     }
 }

@@ -112,26 +112,10 @@ public static class ChampiUtility
     /// </summary>
     private static int Stage(Pawn pawn)
     {
-        if (pawn?.def == ChampiThingDefOf.Champi_Ujicha)
-        {
-            return 0;
-        }
-
-        if (pawn?.def == ChampiThingDefOf.Champi_Thumb)
-        {
-            return 1;
-        }
-
-        if (IsJuvenileChampi(pawn))
-        {
-            return 2;
-        }
-
-        if (IsMiddleChampi(pawn))
-        {
-            return 3;
-        }
-
-        return IsAdultChampi(pawn) ? 4 : -1;
+        return pawn?.def == ChampiThingDefOf.Champi_Ujicha ? 0
+            : pawn?.def == ChampiThingDefOf.Champi_Thumb ? 1
+            : IsJuvenileChampi(pawn) ? 2
+            : IsMiddleChampi(pawn) ? 3
+            : IsAdultChampi(pawn) ? 4 : -1;
     }
 }

@@ -103,7 +103,7 @@ public class CompChampiBoxLink : ThingComp
     {
         if (pawn.CurJobDef != def)
         {
-            pawn.jobs.StartJob(JobMaker.MakeJob(def, target), JobCondition.InterruptForced);
+            pawn.jobs.StartJob(JobMaker.MakeJob(def, target));
         }
     }
 }

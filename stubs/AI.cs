@@ -1,7 +1,4 @@
-/*
- * Stand-in of the game's jobs (Verse.AI): jobs, drivers whose toils run one after another, a job
- * tracker, and a path follower that walks a pawn one cell a tick.
- */
+/* Stand-in of the game's jobs (Verse.AI): drivers running toils, a job tracker, a path follower. */
 using System;
 using System.Collections.Generic;
 
@@ -12,8 +9,6 @@ public enum TargetIndex { A }
 public enum PathEndMode { OnCell, Touch }
 
 public enum ToilCompleteMode { Instant, PatherArrival }
-
-public enum JobCondition { None, InterruptForced }
 
 public class Job
 {
@@ -75,7 +70,7 @@ public class Pawn_JobTracker
 
     public Pawn_JobTracker(Pawn pawn) => this.pawn = pawn;
 
-    public void StartJob(Job newJob, JobCondition lastJobEndCondition = JobCondition.None)
+    public void StartJob(Job newJob)
     {
         curJob = newJob;
         curDriver = (JobDriver)Activator.CreateInstance(newJob.def.driverClass);
@@ -90,8 +85,6 @@ public class Pawn_JobTracker
         if (curDriver != null && !pawn.pather.Moving) NextToils();
     }
 
-    /// <summary>Runs toils until one waits for the pather, the job is replaced or the pawn is gone;
-    /// the job ends with its last toil.</summary>
     private void NextToils()
     {
         JobDriver driver = curDriver;

@@ -1,8 +1,4 @@
-/*
- * Stand-in of the game's loading: the def database, filled with the game's own defs and from a
- * mod's Defs/*.xml, a mod's assemblies and Mod classes, its settings file, and the startup classes
- * and actions run once loading ends.
- */
+/* Stand-in of the game's loading: def database and XML defs, DefOfs, mods, settings files, startup. */
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -18,24 +14,17 @@ namespace Verse;
 
 public static class DefDatabase<T> where T : Def
 {
-    public static List<T> AllDefsListForReading { get; } = new List<T>();
+    public static List<T> AllDefsListForReading => DefDatabase.AllDefs.OfType<T>().ToList();
 
-    public static void Add(T def)
-    {
-        AllDefsListForReading.RemoveAll(d => d.defName == def.defName);
-        AllDefsListForReading.Add(def);
-    }
-
-    public static T GetNamed(string defName) => AllDefsListForReading.Find(d => d.defName == defName);
+    public static T GetNamed(string defName) => (T)DefDatabase.GetNamed(typeof(T), defName);
 }
 
-/// <summary>The def database for a def type known only at run time.</summary>
 public static class DefDatabase
 {
-    public static void Add(Def def) => Call(def.GetType(), "Add", def);
-    public static Def GetNamed(Type type, string defName) => (Def)Call(type, "GetNamed", defName);
+    internal static readonly List<Def> AllDefs = new List<Def>();
 
-    private static object Call(Type type, string method, object arg) => typeof(DefDatabase<>).MakeGenericType(type).GetMethod(method).Invoke(null, new[] { arg });
+    public static void Add(Def def) => AllDefs.Add(def);
+    public static Def GetNamed(Type type, string defName) => AllDefs.Find(d => type.IsInstanceOfType(d) && d.defName == defName);
 }
 
 public static class GenTypes
@@ -45,12 +34,9 @@ public static class GenTypes
 
     public static Type GetTypeInAnyAssembly(string name) => AllTypes.FirstOrDefault(t => t.FullName == name || t.Name == name);
 
-    public static object FromString(string text, Type type) => type == typeof(Type) ? GetTypeInAnyAssembly(text)
-        : type == typeof(IntVec3) ? IntVec3.FromString(text) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
+    public static object FromString(string text, Type type) => type == typeof(Type) ? GetTypeInAnyAssembly(text) : Convert.ChangeType(text, type, CultureInfo.InvariantCulture);
 }
 
-/// <summary>Reads defs from XML: each element names a def class and each child a field; fields
-/// this stand-in lacks are passed over.</summary>
 public static class DirectXmlLoader
 {
     public static void LoadDefs(string folder)
@@ -128,8 +114,6 @@ public static class LoadedModManager
 {
     private const float CorpseNutritionPerBodySize = 4f;
 
-    /// <summary>Loads one mod: its assemblies, the game's defs and its own with a corpse def for
-    /// each race, [DefOf] binding, its Mod classes, then the startup classes and deferred actions.</summary>
     public static List<Mod> LoadMod(string rootDir)
     {
         List<Assembly> assemblies = Directory.GetFiles(Path.Combine(rootDir, "Assemblies"), "*.dll")
@@ -185,7 +169,6 @@ public abstract class ModSettings : IExposable
 
 public abstract class Mod
 {
-    /// <summary>Where settings files are kept.</summary>
     public static string ConfigFolderPath = Path.Combine(AppContext.BaseDirectory, "Config");
     private ModSettings modSettings;
 
@@ -195,14 +178,6 @@ public abstract class Mod
     public string SettingsPath => Path.Combine(ConfigFolderPath, $"Mod_{new DirectoryInfo(Content.RootDir).Name}_{GetType().Name}.xml");
 
     public T GetSettings<T>() where T : ModSettings, new() => (T)(modSettings ??= LoadedModManager.ReadModSettings<T>(SettingsPath));
-
-    /// <summary>Saves the settings, as the game does when the settings window closes.</summary>
-    public void WriteSettings()
-    {
-        Scribe.InitSaving(SettingsPath, "SettingsBlock");
-        Scribe_Deep.Look(ref modSettings, "ModSettings");
-        Scribe.FinalizeSaving();
-    }
 
     public virtual void DoSettingsWindowContents(UnityEngine.Rect inRect) { }
     public virtual string SettingsCategory() => "";

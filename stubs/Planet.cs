@@ -1,6 +1,4 @@
-/*
- * Stand-in of the game's world pawns, where destroyed pawns go until they are discarded.
- */
+/* Stand-in of the game's world pawns, where destroyed pawns go. */
 using System.Collections.Generic;
 using Verse;
 

@@ -1,9 +1,4 @@
-/*
- * Stand-in of the game's RimWorld namespace: the methods that the mod's Harmony patches name
- * (designators, rot, melee damage, job givers, food policies, food utilities), kept from inlining
- * and each with a plain body doing what the game does; [DefOf] binding; and the few game defs the
- * mod and this stand-in use, made in code.
- */
+/* Stand-in of the game methods the mod patches (kept from inlining), DefOf binding and game defs. */
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -23,7 +18,6 @@ public struct AcceptanceReport
 
 public class Designator_Claim
 {
-    /// <summary>A building that the player does not own can be claimed.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual AcceptanceReport CanDesignateThing(Thing t) => t is Building && t.Faction != Faction.OfPlayer;
 }
@@ -71,7 +65,6 @@ public class Verb_MeleeAttackDamage
 
 public class JobGiver_ExitMap
 {
-    /// <summary>Sends the pawn to the west edge of the map.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual Job TryGiveJob(Pawn pawn) => JobMaker.MakeJob(JobDefOf.Goto, new IntVec3(0, 0, pawn.Position.z));
 }
@@ -92,7 +85,6 @@ public class FoodRestrictionDatabase
 {
     public List<FoodPolicy> AllFoodRestrictions = new List<FoodPolicy>();
 
-    /// <summary>Makes the starting policy, which allows everything ingestible.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public void GenerateStartingFoodRestrictions()
     {
@@ -109,7 +101,6 @@ public static class FoodUtility
         public ThoughtDef thought;
     }
 
-    /// <summary>A humanlike that eats a corpse minds it.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public static List<ThoughtFromIngesting> ThoughtsFromIngesting(Pawn ingester, Thing foodSource, ThingDef foodDef) =>
         ingester.RaceProps.Humanlike && foodSource is Corpse ? new List<ThoughtFromIngesting> { new ThoughtFromIngesting { thought = ThoughtDefOf.AteCorpse } }
@@ -145,7 +136,6 @@ public enum HungerCategory { Fed, Hungry, UrgentlyHungry, Starving }
 
 public class Need_Food
 {
-    /// <summary>A full food need empties in half a day.</summary>
     public const float TicksPerFullFall = 30000f;
     private readonly Pawn pawn;
     private float curLevel;
@@ -168,7 +158,6 @@ public static class DefOfHelper
 {
     private static bool bindingNow;
 
-    /// <summary>Binds each static def field of every [DefOf] class to the def of its name.</summary>
     public static void RebindAllDefOfs()
     {
         bindingNow = true;

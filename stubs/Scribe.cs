@@ -1,8 +1,4 @@
-/*
- * Stand-in of the game's save system: Scribe writes values, deep objects, lists of them and
- * references to an XML file, and reads them back in three passes (values, cross references, post
- * load), as the game does.
- */
+/* Stand-in of the game's save system: XML saving and three-pass loading, as the game does. */
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -60,7 +56,6 @@ public static class Scribe
         mode = LoadSaveMode.LoadingVars;
     }
 
-    /// <summary>Runs the cross-reference and post-load passes over every object loaded.</summary>
     public static void FinalizeLoading()
     {
         foreach (LoadSaveMode pass in new[] { LoadSaveMode.ResolvingCrossRefs, LoadSaveMode.PostLoadInit })

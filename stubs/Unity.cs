@@ -1,6 +1,4 @@
-/*
- * Stand-in of the UnityEngine types the mod calls.
- */
+/* Stand-in of the UnityEngine types the mod calls. */
 using System;
 
 namespace UnityEngine;

@@ -1,8 +1,4 @@
-/*
- * Stand-in of the game's core (Verse): defs, things, pawns and their trackers, corpses, damage, a
- * map with placement, the game and its tick loop, local time and the settings listing. Plain
- * bodies that let the mod's code run; not the game itself.
- */
+/* Stand-in of the game's core (Verse): defs, things, pawns, a map, ticking and time; not the game. */
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -111,7 +107,6 @@ public class Thing : IExposable, ILoadReferenceable
         Destroyed = true;
     }
 
-    /// <summary>Eats from this thing and gives the ingester the nutrition taken.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public float Ingested(Pawn ingester, float nutritionWanted)
     {
@@ -134,7 +129,6 @@ public class Thing : IExposable, ILoadReferenceable
         string defName = def?.defName;
         Scribe_Values.Look(ref defName, "def");
         Scribe_Values.Look(ref thingIDNumber, "id");
-        Scribe_Values.Look(ref Position, "pos");
         Scribe_Values.Look(ref HitPoints, "health");
         if (Scribe.mode == LoadSaveMode.LoadingVars) def = DefDatabase<ThingDef>.GetNamed(defName);
     }
@@ -176,8 +170,7 @@ public class Building : ThingWithComps
 
 public class Pawn : ThingWithComps
 {
-    /// <summary>Chance per tick that an idle pawn steps to a neighbouring cell.</summary>
-    private const float WanderChancePerTick = 0.01f;
+    private const float WanderChancePerTick = 0.002f;
     public PawnKindDef kindDef;
     public bool Dead;
     public Pawn_AgeTracker ageTracker = new Pawn_AgeTracker();
@@ -213,7 +206,6 @@ public class Pawn : ThingWithComps
         Find.WorldPawns.pawns.Add(this);
     }
 
-    /// <summary>Leaves a corpse holding this pawn where it stood.</summary>
     public void Kill()
     {
         Corpse corpse = (Corpse)ThingMaker.MakeThing(RaceProps.corpseDef);
@@ -251,13 +243,12 @@ public class HediffSet
 public class Hediff
 {
     public HediffDef def;
-    public Pawn pawn;
     public float Severity;
 }
 
 public static class HediffMaker
 {
-    public static Hediff MakeHediff(HediffDef def, Pawn pawn) => new Hediff { def = def, pawn = pawn };
+    public static Hediff MakeHediff(HediffDef def, Pawn pawn) => new Hediff { def = def };
 }
 
 public class BodyPartRecord
@@ -265,7 +256,6 @@ public class BodyPartRecord
     public float coverage;
 }
 
-/// <summary>A dead pawn's body, eaten a quarter at a time.</summary>
 public class Corpse : ThingWithComps
 {
     private readonly List<BodyPartRecord> notEaten = Enumerable.Range(0, 4).Select(i => new BodyPartRecord { coverage = 0.25f }).ToList();
@@ -288,12 +278,6 @@ public record struct IntVec3(int x, int y, int z)
 {
     public static IntVec3 operator +(IntVec3 a, IntVec3 b) => new IntVec3(a.x + b.x, a.y + b.y, a.z + b.z);
     public override string ToString() => $"({x}, {y}, {z})";
-
-    public static IntVec3 FromString(string s)
-    {
-        int[] v = s.Trim('(', ')').Split(',').Select(int.Parse).ToArray();
-        return new IntVec3(v[0], v[1], v[2]);
-    }
 
     public bool InHorDistOf(IntVec3 other, float maxDist) => (x - other.x) * (x - other.x) + (z - other.z) * (z - other.z) <= maxDist * maxDist;
 }
@@ -322,8 +306,6 @@ public struct DamageInfo
 
 public class DamageWorker_AddInjury
 {
-    /// <summary>Takes the amount off the hit points; a pawn left with none dies, anything else is
-    /// destroyed. Returns the damage dealt.</summary>
     [MethodImpl(MethodImplOptions.NoInlining)]
     public virtual float Apply(DamageInfo dinfo, Thing thing)
     {
@@ -379,27 +361,15 @@ public static class PawnGenerator
 
 public static class GenPlace
 {
-    /// <summary>Spawns the thing on the nearest cell, at most 10 rings out, that holds no building
-    /// nor, for a thing that is not a pawn, any other thing but pawns.</summary>
     public static bool TryPlaceThing(Thing thing, IntVec3 center, Map map, ThingPlaceMode mode)
     {
-        for (int r = 0; r <= 10; r++)
-        {
-            for (int i = 0; i < (2 * r + 1) * (2 * r + 1); i++)
-            {
-                IntVec3 c = center + new IntVec3(i % (2 * r + 1) - r, 0, i / (2 * r + 1) - r);
-                if (Math.Max(Math.Abs(c.x - center.x), Math.Abs(c.z - center.z)) == r && map.InBounds(c)
-                    && !map.things.Any(t => t.Position == c && (t is Building || !(t is Pawn || thing is Pawn))))
-                {
-                    thing.Position = c;
-                    thing.Map = map;
-                    map.things.Add(thing);
-                    return true;
-                }
-            }
-        }
-
-        return false;
+        IntVec3? cell = Enumerable.Range(0, 441).Select(i => center + new IntVec3(i % 21 - 10, 0, i / 21 - 10)).Cast<IntVec3?>()
+            .OrderBy(c => Math.Max(Math.Abs(c.Value.x - center.x), Math.Abs(c.Value.z - center.z)))
+            .FirstOrDefault(c => map.InBounds(c.Value) && !map.things.Any(t => t.Position == c && (t is Building || !(t is Pawn || thing is Pawn))));
+        if (cell == null) return false;
+        (thing.Position, thing.Map) = (cell.Value, map);
+        map.things.Add(thing);
+        return true;
     }
 }
 
@@ -433,7 +403,6 @@ public class Game
     public FoodRestrictionDatabase foodRestrictionDatabase = new FoodRestrictionDatabase();
     public Map CurrentMap;
 
-    /// <summary>Starts a new game on one square map.</summary>
     public static void InitNewGame(int mapSize)
     {
         Current.Game = new Game { CurrentMap = new Map(mapSize) };
@@ -459,7 +428,6 @@ public class TickManager
     public const int TicksPerRare = 250;
     public int TicksGame;
 
-    /// <summary>Ticks every spawned thing, and every 250 ticks rare-ticks it too.</summary>
     public void DoSingleTick()
     {
         TicksGame++;
@@ -488,7 +456,6 @@ public class Listing_Standard
     public void Begin(UnityEngine.Rect rect) { }
     public void End() { }
 
-    /// <summary>Shows the label (here on the console) and returns the value kept within min..max.</summary>
     public float SliderLabeled(string label, float val, float min, float max)
     {
         Console.WriteLine(label);
