@@ -1,7 +1,6 @@
 /*
- * Does the game's part through the game stand-in: loads the mod and shows its settings window,
- * founds a map with a wild adult Champi, a colonist and an empty box, ticks the days given (8 by
- * default) and prints each morning; on the second the adult hunts an ujicha, as the game's AI would.
+ * Does the game's part through the stand-in: loads the mod, shows its settings, then plays the days
+ * given (8 by default) on a map with a wild adult Champi, a colonist and an empty box.
  */
 using System;
 using System.IO;
@@ -37,7 +36,7 @@ public static class Program
         GenPlace.TryPlaceThing(emptyBox, new IntVec3(45, 0, 45), map, ThingPlaceMode.Near);
         Console.WriteLine($"Unchi in food policy {Find.FoodRestrictionDatabase.AllFoodRestrictions[0].filter.Allows(unchi)}, in recipe {DefDatabase<RecipeDef>.AllDefsListForReading[0].defaultIngredientFilter.Allows(unchi)};"
             + $" box claimable {new Designator_Claim().CanDesignateThing(emptyBox).Accepted}, deconstructible {new Designator_Deconstruct().CanDesignateThing(emptyBox).Accepted}");
-        double farthest = 0;
+        int farthest = 0;
         for (int day = 0; day < (args.Length > 0 ? int.Parse(args[0]) : 8); day++)
         {
             TickUntil(day * GenDate.TicksPerDay + 5 * GenDate.TicksPerHour);
@@ -45,7 +44,7 @@ public static class Program
             TickUntil(day * GenDate.TicksPerDay + 7 * GenDate.TicksPerHour);
             Pawn[] champis = map.things.OfType<Pawn>().Where(ChampiUtility.IsChampi).ToArray();
             Console.WriteLine($"Day {day} 7:00: {outside} Champi out at 5:00, {champis.Length} now, {champis.Count(p => p.ageTracker.AgeBiologicalTicks == 0L)} newborn;"
-                + $" young at most {farthest:0.#} from their box at 19:00; Unchi {map.listerThings.ThingsOfDef(unchi).Sum(u => u.stackCount)}, corpses {map.things.OfType<Corpse>().Count()};"
+                + $" young at most {farthest} from their box at 19:00; Unchi {map.listerThings.ThingsOfDef(unchi).Sum(u => u.stackCount)}, corpses {map.things.OfType<Corpse>().Count()};"
                 + $" boxes {string.Join(", ", map.listerThings.ThingsOfDef(ChampiThingDefOf.Champi_CardboardBox).Select(b => $"{b.Position} {b.HitPoints}hp"))}");
             if (day == 1)
             {
@@ -54,7 +53,7 @@ public static class Program
 
             TickUntil(day * GenDate.TicksPerDay + 19 * GenDate.TicksPerHour);
             farthest = map.things.OfType<Pawn>().Where(p => ChampiUtility.IsChampi(p) && !ChampiUtility.IsAdultChampi(p))
-                .Max(p => Math.Sqrt(Math.Pow(p.Position.x - ChampiUtility.BoxLink(p).LinkedBox.Position.x, 2) + Math.Pow(p.Position.z - ChampiUtility.BoxLink(p).LinkedBox.Position.z, 2)));
+                .Max(p => Enumerable.Range(0, 30).First(r => p.Position.InHorDistOf(ChampiUtility.BoxLink(p).LinkedBox.Position, r)));
         }
     }
 

@@ -1,7 +1,6 @@
 /*
- * Shared Champi rules: the box values read from the settings, the local day, how much Unchi a meal
- * leaves, which pawns are (wild) Champi and of what stage, and the fixed melee damage a Champi
- * deals to prey it can hunt and to any other pawn.
+ * Shared Champi rules: box settings, the local day, Unchi per meal, which pawns are (wild) Champi
+ * of what stage, and the fixed melee damage a Champi deals.
  */
 using RimWorld;
 using UnityEngine;
@@ -38,9 +37,6 @@ public static class ChampiUtility
         return GenLocalDate.Year(map) * GenDate.DaysPerYear + GenLocalDate.DayOfYear(map);
     }
 
-    /// <summary>
-    /// For example, 0.7 nutrition gives 2 Unchi and 0.2 gives none.
-    /// </summary>
     public static int UnchiCountFromNutrition(float nutrition)
     {
         return Mathf.FloorToInt(nutrition / NutritionPerUnchi);
@@ -51,9 +47,6 @@ public static class ChampiUtility
         return pawn != null && (pawn.def == ChampiThingDefOf.Champi || pawn.def == ChampiThingDefOf.Champi_Thumb || pawn.def == ChampiThingDefOf.Champi_Ujicha);
     }
 
-    /// <summary>
-    /// A wild Champi belongs to no faction.
-    /// </summary>
     public static bool IsWildChampi(Pawn pawn)
     {
         return IsChampi(pawn) && pawn.Faction == null;
@@ -85,8 +78,7 @@ public static class ChampiUtility
     }
 
     /// <summary>
-    /// A pawn can hunt a Champi of a lower stage than its own; a pawn that is not a Champi has no
-    /// stage and hunts nothing.
+    /// Only a Champi of a lower stage than the pawn's own.
     /// </summary>
     public static bool CanHuntTarget(Pawn pawn, Pawn target)
     {
@@ -99,8 +91,7 @@ public static class ChampiUtility
     }
 
     /// <summary>
-    /// Answers only for a Champi hitting a pawn it cannot hunt, so it never overlaps
-    /// FixedHuntingMeleeDamage.
+    /// Only for a pawn the Champi cannot hunt, so never with FixedHuntingMeleeDamage.
     /// </summary>
     public static float? FixedMeleeDamage(Pawn instigator, Pawn victim)
     {

@@ -1,8 +1,7 @@
 /*
- * Carried by every Champi. Holds the pawn's cardboard box, saved by reference, and on each rare
- * tick runs the box life cycle: a wild adult with no box makes one where no other box stands
- * near, a linked wild Champi goes into its box at night and eats from it when hungry, and linked
- * young that stray too far are sent back near the box. A link to a destroyed box is dropped.
+ * Carried by every Champi: its cardboard box, saved by reference, and on each rare tick the box
+ * life cycle: a boxless wild adult makes a box away from others, a linked wild Champi enters at
+ * night and eats when hungry, strayed young go back near it, and a destroyed box is let go.
  */
 using System.Linq;
 using RimWorld;
@@ -19,29 +18,23 @@ public class CompChampiBoxLink : ThingComp
     private const int NightStartHour = 20;
     private const int MorningReleaseHour = 6;
 
-    private Building_ChampiCardboardBox linkedBox;
+    public Building_ChampiCardboardBox LinkedBox;
     /// <summary>
     /// Rare ticks counted toward the next box-making check.
     /// </summary>
     private int rareTicksSinceBoxCheck;
 
-    public Building_ChampiCardboardBox LinkedBox
-    {
-        get => linkedBox;
-        set => linkedBox = value;
-    }
-
     public override void PostExposeData()
     {
-        Scribe_References.Look(ref linkedBox, "linkedBox");
+        Scribe_References.Look(ref LinkedBox, "linkedBox");
     }
 
     public override void CompTickRare()
     {
         Pawn pawn = parent as Pawn;
-        if (linkedBox != null && linkedBox.Destroyed)
+        if (LinkedBox != null && LinkedBox.Destroyed)
         {
-            linkedBox = null;
+            LinkedBox = null;
         }
 
         if (pawn?.Map == null)
@@ -49,7 +42,7 @@ public class CompChampiBoxLink : ThingComp
             return;
         }
 
-        if (linkedBox == null)
+        if (LinkedBox == null)
         {
             if (ChampiUtility.IsWildChampi(pawn) && ChampiUtility.IsAdultChampi(pawn)
                 && ++rareTicksSinceBoxCheck >= ChampiMod.Settings.BoxSearchRareTickInterval)
@@ -65,15 +58,15 @@ public class CompChampiBoxLink : ThingComp
         int radius = ChampiMod.Settings.BoundChildBoxRadius;
         if (ChampiUtility.IsWildChampi(pawn) && (hour >= NightStartHour || hour < MorningReleaseHour))
         {
-            StartJob(pawn, ChampiJobDefOf.Champi_EnterCardboardBox, linkedBox);
+            StartJob(pawn, ChampiJobDefOf.Champi_EnterCardboardBox, LinkedBox);
         }
         else if (ChampiUtility.IsWildChampi(pawn) && pawn.needs?.food?.CurCategory >= HungerCategory.Hungry)
         {
-            StartJob(pawn, ChampiJobDefOf.Champi_EatFromCardboardBox, linkedBox);
+            StartJob(pawn, ChampiJobDefOf.Champi_EatFromCardboardBox, LinkedBox);
         }
-        else if (!ChampiUtility.IsAdultChampi(pawn) && !pawn.Position.InHorDistOf(linkedBox.Position, radius))
+        else if (!ChampiUtility.IsAdultChampi(pawn) && !pawn.Position.InHorDistOf(LinkedBox.Position, radius))
         {
-            StartJob(pawn, JobDefOf.Goto, CellFinder.RandomClosewalkCellNear(linkedBox.Position, pawn.Map, radius));
+            StartJob(pawn, JobDefOf.Goto, CellFinder.RandomClosewalkCellNear(LinkedBox.Position, pawn.Map, radius));
         }
     }
 
@@ -92,7 +85,7 @@ public class CompChampiBoxLink : ThingComp
         Thing newBox = ThingMaker.MakeThing(ChampiThingDefOf.Champi_CardboardBox);
         if (GenPlace.TryPlaceThing(newBox, pawn.Position, pawn.Map, ThingPlaceMode.Near))
         {
-            linkedBox = (Building_ChampiCardboardBox)newBox;
+            LinkedBox = (Building_ChampiCardboardBox)newBox;
         }
     }
 

@@ -15,8 +15,6 @@ namespace Verse;
 public static class DefDatabase<T> where T : Def
 {
     public static List<T> AllDefsListForReading => DefDatabase.AllDefs.OfType<T>().ToList();
-
-    public static T GetNamed(string defName) => (T)DefDatabase.GetNamed(typeof(T), defName);
 }
 
 public static class DefDatabase
@@ -29,8 +27,7 @@ public static class DefDatabase
 
 public static class GenTypes
 {
-    public static IEnumerable<Type> AllTypes => AppDomain.CurrentDomain.GetAssemblies()
-        .Where(a => !a.IsDynamic && !a.FullName.StartsWith("System") && !a.FullName.StartsWith("Microsoft")).SelectMany(a => a.GetTypes());
+    public static IEnumerable<Type> AllTypes => AppDomain.CurrentDomain.GetAssemblies().SelectMany(a => a.GetTypes());
 
     public static Type GetTypeInAnyAssembly(string name) => AllTypes.FirstOrDefault(t => t.FullName == name || t.Name == name);
 
@@ -103,11 +100,7 @@ public static class LongEventHandler
 
     public static void ExecuteWhenFinished(Action action) => toExecuteWhenFinished.Add(action);
 
-    internal static void RunWhenFinished()
-    {
-        toExecuteWhenFinished.ForEach(action => action());
-        toExecuteWhenFinished.Clear();
-    }
+    internal static void RunWhenFinished() => toExecuteWhenFinished.ForEach(action => action());
 }
 
 public static class LoadedModManager

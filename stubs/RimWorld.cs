@@ -1,4 +1,4 @@
-/* Stand-in of the game methods the mod patches (kept from inlining), DefOf binding and game defs. */
+/* Stand-in of the game methods the mod patches (not inlined), DefOfs and game defs. */
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -32,18 +32,15 @@ public enum RotStage { Fresh, Rotting, Dessicated }
 
 public class CompProperties_Rottable : CompProperties
 {
-    public float daysToRotStart = 2.5f, daysToDessicated = 5f;
-
     public CompProperties_Rottable() => compClass = typeof(CompRottable);
 }
 
 public class CompRottable : ThingComp
 {
+    private const int TicksToRotStart = 150000, TicksToDessicated = 300000;
     public float rotProgress;
 
-    private CompProperties_Rottable Props => (CompProperties_Rottable)props;
-    public RotStage Stage => rotProgress >= Props.daysToDessicated * GenDate.TicksPerDay ? RotStage.Dessicated
-        : rotProgress >= Props.daysToRotStart * GenDate.TicksPerDay ? RotStage.Rotting : RotStage.Fresh;
+    public RotStage Stage => rotProgress >= TicksToDessicated ? RotStage.Dessicated : rotProgress >= TicksToRotStart ? RotStage.Rotting : RotStage.Fresh;
 
     [MethodImpl(MethodImplOptions.NoInlining)]
     public override void CompTickRare() => rotProgress += TickManager.TicksPerRare;
@@ -171,7 +168,7 @@ public static class DefOfHelper
 
     public static void EnsureInitializedInCtor(Type defOf)
     {
-        if (!bindingNow) Console.Error.WriteLine($"Tried to use an uninitialized DefOf of type {defOf.Name}.");
+        if (!bindingNow) Console.Error.WriteLine($"Uninitialized DefOf {defOf.Name} used.");
     }
 }
 

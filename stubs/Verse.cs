@@ -1,4 +1,4 @@
-/* Stand-in of the game's core (Verse): defs, things, pawns, a map, ticking and time; not the game. */
+/* Stand-in of the game's core (Verse): defs, things, pawns, a map, ticks, time. */
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -130,7 +130,7 @@ public class Thing : IExposable, ILoadReferenceable
         Scribe_Values.Look(ref defName, "def");
         Scribe_Values.Look(ref thingIDNumber, "id");
         Scribe_Values.Look(ref HitPoints, "health");
-        if (Scribe.mode == LoadSaveMode.LoadingVars) def = DefDatabase<ThingDef>.GetNamed(defName);
+        if (Scribe.mode == LoadSaveMode.LoadingVars) def = (ThingDef)DefDatabase.GetNamed(typeof(ThingDef), defName);
     }
 }
 

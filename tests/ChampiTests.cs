@@ -1,7 +1,4 @@
-/*
- * Tests the mod as the game stand-in loads and ticks it: loading and settings, the box's jobs, the
- * life cycle that CompChampiBoxLink runs, each Harmony patch and the Champi stages.
- */
+/* Tests the mod as the game stand-in loads and ticks it: each job, patch and rule it rests on. */
 using System;
 using System.IO;
 using System.Linq;
@@ -145,7 +142,6 @@ public class ChampiTests
         Scribe_Deep.Look(ref thumb, "thumb");
         Scribe.FinalizeLoading();
         Assert.Same(box, Link(thumb).LinkedBox);
-        TickToHour(6);
         Place(box);
         TickToHour(6);
         Assert.Equal(13, Champis.Length);
