@@ -196,8 +196,9 @@ public class Pawn : ThingWithComps
         needs.food.CurLevel -= needs.food.MaxLevel / Need_Food.TicksPerFullFall;
         pather.PatherTick();
         jobs.JobTrackerTick();
+        if (!Spawned || jobs.curJob != null || !Rand.Chance(WanderChancePerTick)) return;
         IntVec3 step = Position + new IntVec3(Rand.Range(-1, 2), 0, Rand.Range(-1, 2));
-        if (Spawned && jobs.curJob == null && Rand.Chance(WanderChancePerTick) && Map.InBounds(step)) Position = step;
+        if (Map.InBounds(step)) Position = step;
     }
 
     public override void Destroy()
