@@ -34,15 +34,15 @@ public class ChampiSettings : ModSettings
     /// </summary>
     public override void ExposeData()
     {
-        Scribe_Values.Look(ref BoundChildBoxRadius, "boundChildBoxRadius", MinBoxSearchRareTickInterval);
-        Scribe_Values.Look(ref AdultBoxSpacingRadius, "adultBoxSpacingRadius", MinBoxSearchRareTickInterval);
+        Scribe_Values.Look(ref BoundChildBoxRadius, "boundChildBoxRadius", 10);
+        Scribe_Values.Look(ref AdultBoxSpacingRadius, "adultBoxSpacingRadius", 10);
         Scribe_Values.Look(ref BoxNutritionCapacity, "boxNutritionCapacity", 60);
-        Scribe_Values.Look(ref EmptyBoxDailyDamage, "emptyBoxDailyDamage", MinBoxSearchRareTickInterval);
+        Scribe_Values.Look(ref EmptyBoxDailyDamage, "emptyBoxDailyDamage", 10);
         Scribe_Values.Look(ref BoxSearchRareTickInterval, "boxSearchRareTickInterval", 20);
-        BoundChildBoxRadius = Mathf.Clamp(BoundChildBoxRadius, ChampiSettings.MinRadius, ChampiSettings.MaxRadius);
-        AdultBoxSpacingRadius = Mathf.Clamp(AdultBoxSpacingRadius, ChampiSettings.MinRadius, ChampiSettings.MaxRadius);
-        BoxNutritionCapacity = Mathf.Clamp(BoxNutritionCapacity, ChampiSettings.MinBoxNutritionCapacity, ChampiSettings.MaxBoxNutritionCapacity);
-        EmptyBoxDailyDamage = Mathf.Clamp(EmptyBoxDailyDamage, ChampiSettings.MinEmptyBoxDailyDamage, ChampiSettings.MaxEmptyBoxDailyDamage);
-        BoxSearchRareTickInterval = Mathf.Clamp(BoxSearchRareTickInterval, ChampiSettings.MinBoxSearchRareTickInterval, ChampiSettings.MaxBoxSearchRareTickInterval);
+        BoundChildBoxRadius = Mathf.Clamp(BoundChildBoxRadius, MinRadius, MaxRadius);
+        AdultBoxSpacingRadius = Mathf.Clamp(AdultBoxSpacingRadius, MinRadius, MaxRadius);
+        BoxNutritionCapacity = Mathf.Clamp(BoxNutritionCapacity, MinBoxNutritionCapacity, MaxBoxNutritionCapacity);
+        EmptyBoxDailyDamage = Mathf.Clamp(EmptyBoxDailyDamage, MinEmptyBoxDailyDamage, MaxEmptyBoxDailyDamage);
+        BoxSearchRareTickInterval = Mathf.Clamp(BoxSearchRareTickInterval, MinBoxSearchRareTickInterval, MaxBoxSearchRareTickInterval);
     }
 }
