@@ -238,7 +238,7 @@ public class Building_ChampiCardboardBox : Building
             // Only Champi-kind records aged at least 3,600,000 ticks leave unlinked; younger ones,
             // and all thumbs and ujichas, stay bound to the box. A null slot gives false here and
             // is then skipped by SpawnStoredPawn.
-            bool independentAdult = kind == ChampiPawnKindDefOf.Champi && list[i]?.ageTicks >= 3600000L;
+            bool independentAdult = kind == ChampiPawnKindDefOf.Champi && list[i]?.ageTicks >= ChampiUtility.AdultAgeTicks;
             SpawnStoredPawn(kind, list[i], independentAdult, starvingRelease);
             list[i] = null;
         }

@@ -17,7 +17,7 @@ public static class ChampiUtility
     /// <summary>
     /// Biological ages that make a Champi adult or middle; younger ones are juvenile.
     /// </summary>
-    private const long AdultAgeTicks = 3600000L;
+    public const long AdultAgeTicks = 3600000L;
     private const long MiddleAgeTicks = 1800000L;
     /// <summary>
     /// Melee damage of a Champi hitting prey it can hunt, and hitting any other pawn.
