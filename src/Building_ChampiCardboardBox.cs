@@ -180,10 +180,10 @@ public class Building_ChampiCardboardBox : Building
     /// </summary>
     private void ReleaseMorning()
     {
-        bool releaseIndependentAdult = adult != null;
+        bool adultPresent = adult != null;
         bool starvingRelease = storedNutrition <= 0.05f;
 
-        if (releaseIndependentAdult)
+        if (adultPresent)
         {
             adult.ageTicks += HalfDayTicks;
             FillAndAgeSlots(juveniles, JuvenileSlots);
